@@ -1,0 +1,90 @@
+using System;
+using System.Windows.Forms;
+
+class MainApplication
+{
+    public static string g_Command;
+    public static int ProgramCode;
+    public static Superpro oSuperPro = new Superpro();
+    public static string SerialNum;
+    public static int g_MsgFlag;
+    public static string LMDate;
+    public static string TDDate;
+
+    /// <summary>
+    /// Expects exactly four arguments: command, program code, serial number and message flag. A bad
+    /// number or a wrong argument count exits with 0.
+    /// </summary>
+    public static void Main()
+    {
+        int num = Environment.GetCommandLineArgs().Length;
+        string text = Environment.GetCommandLineArgs()[0];
+        for (int i = 1; i < num; i++)
+        {
+            string text2 = Environment.GetCommandLineArgs()[i];
+            text = text + " " + text2;
+        }
+
+        for (int i = 1; i < num; i++)
+        {
+            string text2 = Environment.GetCommandLineArgs()[i];
+            try
+            {
+                if (i == 1)
+                {
+                    g_Command = text2;
+                }
+
+                if (i == 2)
+                {
+                    ProgramCode = Convert.ToInt32(text2);
+                }
+
+                if (i == 3)
+                {
+                    SerialNum = text2;
+                }
+
+                if (i == 4)
+                {
+                    g_MsgFlag = Convert.ToInt32(text2);
+                }
+            }
+            catch
+            {
+                Environment.Exit(0);
+            }
+        }
+
+        if (num != 5)
+        {
+            Environment.Exit(0);
+        }
+
+        // The exit code is derived from the program code. For example, 100 gives 33 + 14 + 128 =
+        // 175, and 175 % 127 = 48.
+        int num2 = ProgramCode / 3 + ProgramCode / 7 + 128;
+        num2 %= 127;
+        if (g_Command == "/CHK")
+        {
+            if (SentinelCheck.Sp_Pro_Env())
+            {
+                // Success exits with num2 + 1, which is never 0. For the example code 100 this is
+                // 49, and failure exits with -49.
+                Environment.Exit(num2 + 1);
+            }
+            else
+            {
+                if (g_MsgFlag == 1)
+                {
+                    MessageBox.Show("* 認証に失敗しました");
+                }
+                Environment.Exit(-(num2 + 1));
+            }
+
+            return;
+        }
+
+        Environment.Exit(0);
+    }
+}
