@@ -351,10 +351,9 @@ public static class SentinelCheck
         // the last run date.
         DateTime nowNew = DateTime.Now;
         MainApplication.TDDate = string.Format("{0:D4}/{1:D2}/{2:D2}", nowNew.Year, nowNew.Month, nowNew.Day);
-        // Characters from index 2 of the culture-formatted date fill cells 32 to 39. These are the
-        // same cells read above with year, month and day at positions 0, 3 and 6, so the layout
-        // depends on the current date format.
-        char[] array = nowNew.Date.ToString().ToCharArray();
+        // From index 2, TDDate (yyyy/mm/dd) gives yy/mm/dd for cells 32 to 39. These are the same
+        // cells read above with year, month and day at positions 0, 3 and 6.
+        char[] array = MainApplication.TDDate.ToCharArray();
         byte cNul = 0;
         int dateIndex = 2;
         for (ushort i = 32; i <= 39; i++)

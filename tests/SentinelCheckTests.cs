@@ -31,6 +31,16 @@ public class SentinelCheckTests : IDisposable
         }
     }
 
+    private static string Get(ushort[] key, int first, int length)
+    {
+        char[] text = new char[length];
+        for (int i = 0; i < length; i++)
+        {
+            text[i] = (char)key[first + i];
+        }
+        return new string(text);
+    }
+
     private static ushort[] Attach(string serial, string registered)
     {
         ushort[] key = new ushort[64];
@@ -115,5 +125,24 @@ public class SentinelCheckTests : IDisposable
         key = AttachCounted(Day(1), 3);
         Assert.Equal(Tuple.Create(false, "プロテクトエラー"), Check());
         Assert.Equal(3, key[24]);
+    }
+
+    [Fact]
+    public void SecondRunOnTheSameDayPassesWithoutTakingACount()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        try
+        {
+            ushort[] key = AttachCounted(Day(-1), 3);
+            Assert.Equal(Tuple.Create(true, (string)null), Check());
+            Assert.Equal(Tuple.Create(true, (string)null), Check());
+            Assert.Equal(2, key[24]);
+            Assert.Equal(Day(0), Get(key, 32, 8));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
