@@ -18,13 +18,6 @@ class MainApplication
     public static void Main()
     {
         int num = Environment.GetCommandLineArgs().Length;
-        string text = Environment.GetCommandLineArgs()[0];
-        for (int i = 1; i < num; i++)
-        {
-            string text2 = Environment.GetCommandLineArgs()[i];
-            text = text + " " + text2;
-        }
-
         for (int i = 1; i < num; i++)
         {
             string text2 = Environment.GetCommandLineArgs()[i];
