@@ -17,30 +17,30 @@ class MainApplication
     /// </summary>
     public static void Main()
     {
-        int num = Environment.GetCommandLineArgs().Length;
-        for (int i = 1; i < num; i++)
+        int argumentCount = Environment.GetCommandLineArgs().Length;
+        for (int i = 1; i < argumentCount; i++)
         {
-            string text2 = Environment.GetCommandLineArgs()[i];
+            string argument = Environment.GetCommandLineArgs()[i];
             try
             {
                 if (i == 1)
                 {
-                    g_Command = text2;
+                    g_Command = argument;
                 }
 
                 if (i == 2)
                 {
-                    ProgramCode = Convert.ToInt32(text2);
+                    ProgramCode = Convert.ToInt32(argument);
                 }
 
                 if (i == 3)
                 {
-                    SerialNum = text2;
+                    SerialNum = argument;
                 }
 
                 if (i == 4)
                 {
-                    g_MsgFlag = Convert.ToInt32(text2);
+                    g_MsgFlag = Convert.ToInt32(argument);
                 }
             }
             catch
@@ -49,22 +49,22 @@ class MainApplication
             }
         }
 
-        if (num != 5)
+        if (argumentCount != 5)
         {
             Environment.Exit(0);
         }
 
         // The exit code is derived from the program code. For example, 100 gives 33 + 14 + 128 =
         // 175, and 175 % 127 = 48.
-        int num2 = ProgramCode / 3 + ProgramCode / 7 + 128;
-        num2 %= 127;
+        int resultCode = ProgramCode / 3 + ProgramCode / 7 + 128;
+        resultCode %= 127;
         if (g_Command == "/CHK")
         {
             if (SentinelCheck.Sp_Pro_Env())
             {
-                // Success exits with num2 + 1, which is never 0. For the example code 100 this is
-                // 49, and failure exits with -49.
-                Environment.Exit(num2 + 1);
+                // Success exits with resultCode + 1, which is never 0. For the example code 100 this
+                // is 49, and failure exits with -49.
+                Environment.Exit(resultCode + 1);
             }
             else
             {
@@ -72,7 +72,7 @@ class MainApplication
                 {
                     MessageBox.Show("* 認証に失敗しました");
                 }
-                Environment.Exit(-(num2 + 1));
+                Environment.Exit(-(resultCode + 1));
             }
 
             return;
